@@ -1,0 +1,9 @@
+public static class CollectablesData
+{
+    public enum ResourceType
+    {
+        Metal,
+        Oxygen,
+        Gold,
+    }
+}

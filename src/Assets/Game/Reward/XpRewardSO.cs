@@ -1,0 +1,6 @@
+public enum XpRewardType
+{
+    Gold,
+    Gems,
+    Chest
+}

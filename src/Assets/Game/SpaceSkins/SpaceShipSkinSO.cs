@@ -1,0 +1,6 @@
+public enum SkinType
+{
+    Base,
+    Rare,
+    Legendary
+}

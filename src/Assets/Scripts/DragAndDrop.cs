@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class DragAndDrop : MonoBehaviour
+{
+    private float zCoord;
+    private Vector3 mouseOffset;
+    
+
+    void onMouseDown()
+    {
+        zCoord = Camera.main.WorldToScreenPoint(transform.position).z;
+        mouseOffset = transform.position - mouseWorldPos();
+    }
+
+    void onMouseDrag()
+    {
+        transform.position = mouseWorldPos() + mouseOffset;
+    }
+
+    private Vector3 mouseWorldPos()
+    {
+        Vector3 mousePoint= Input.mousePosition;
+        mousePoint.z = zCoord;
+        return Camera.main.ScreenToWorldPoint(mousePoint);
+    }
+}

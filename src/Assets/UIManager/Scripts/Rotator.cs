@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Rotator : MonoBehaviour
+{
+    public Vector3 rotationVector;
+    // Update is called once per frame
+    void Update()
+    {
+        transform.Rotate(rotationVector);
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class GemsManager : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -594,7 +594,9 @@ public class DBmanager : MonoBehaviour
         }
 
         Debug.Log("adding new building " + buildingData.buildingName);
-        buildingStates.Add(new BuildingState(buildingData.buildingName, 0, Vector3.zero, await GetNetworkTime()));
+        var state = new BuildingState(buildingData.buildingName, 0, Vector3.zero, DateTime.UtcNow);
+        buildingStates.Add(state);
+        state.lastCollectedTimestamp = await GetNetworkTime();
 
         Debug.Log("Added new building " + buildingData.buildingName);
 

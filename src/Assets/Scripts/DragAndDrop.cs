@@ -6,13 +6,13 @@ public class DragAndDrop : MonoBehaviour
     private Vector3 mouseOffset;
     
 
-    void onMouseDown()
+    void OnMouseDown()
     {
         zCoord = Camera.main.WorldToScreenPoint(transform.position).z;
         mouseOffset = transform.position - mouseWorldPos();
     }
 
-    void onMouseDrag()
+    void OnMouseDrag()
     {
         transform.position = mouseWorldPos() + mouseOffset;
     }

@@ -4,7 +4,9 @@ using Mirror;
 public class PickupItem : NetworkBehaviour {
     public enum PickupType {
         Star,
-        Moon
+        Moon,
+        XPpill,
+        Metalpill
     }
 
     public PickupType type;

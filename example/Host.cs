@@ -13,7 +13,7 @@ using UnityEngine.UI;
 
 public static class Host
 {
-    /// <summary>Frames follow the clock; tests turn it off and step 1/60 s frames at once.</summary>
+    /// <summary>Frames follow the clock; tests turn it off: 1/60 s frames, each once the web requests are in.</summary>
     public static bool RealTime = true;
     static readonly Stopwatch clock = Stopwatch.StartNew();
     static double lastFrame;
@@ -30,7 +30,11 @@ public static class Host
             dt = (float)Math.Min(0.1, now - lastFrame);
             lastFrame = now;
         }
-        else Thread.Sleep(1);
+        else
+        {
+            SpinWait.SpinUntil(() => Engine.RequestsInFlight == 0, 5000);
+            Thread.Sleep(1);
+        }
         Engine.Step(dt);
     }
 
@@ -75,24 +79,28 @@ public static class Host
 
     static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-    /// <summary>An active object by path from a root ("Canvas/Login/loginBtn"), or by name anywhere.</summary>
+    /// <summary>An active object by path: names from any object down ("Login/loginBtn" or "loginBtn");
+    /// "name#2" is the second of the siblings so named.</summary>
     public static GameObject Find(string path)
     {
         var names = path.Split('/');
         foreach (var root in Engine.Roots())
-        {
-            if (names.Length > 1)
+            foreach (var start in root.GetComponentsInChildren<Transform>())
             {
-                if (root.name != names[0]) continue;
-                var t = root.transform;
-                foreach (var n in names.Skip(1))
-                    t = Enumerable.Range(0, t.childCount).Select(t.GetChild).FirstOrDefault(c => c.name == n && c.gameObject.activeSelf);
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                var t = Step(start.parent == null ? new[] { start } : Children(start.parent), names[0]);
+                foreach (var n in names.Skip(1)) t = t == null ? null : Step(Children(t), n);
+                if (t != null) return t.gameObject;
             }
-            else if (root.GetComponentsInChildren<Transform>().FirstOrDefault(x => x.name == path) is Transform found)
-                return found.gameObject;
-        }
         throw new ArgumentException("No active object at " + path);
+    }
+
+    static Transform[] Children(Transform t) { return Enumerable.Range(0, t.childCount).Select(t.GetChild).ToArray(); }
+
+    static Transform Step(Transform[] siblings, string name)
+    {
+        var parts = name.Split('#');
+        return siblings.Where(c => c.name == parts[0] && c.gameObject.activeInHierarchy)
+            .Skip(parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0).FirstOrDefault();
     }
 
     static void Click(GameObject go)
@@ -137,7 +145,7 @@ public static class Host
     static void Print(Transform t, int depth, StringBuilder sb)
     {
         var go = t.gameObject;
-        if (!go.activeSelf || go.GetComponent<CanvasGroup>() is CanvasGroup g && g != null && g.alpha == 0) return;
+        if (!go.activeSelf || go.GetComponent<CanvasGroup>() is CanvasGroup g && g != null && g.alpha <= 0) return;
         sb.Append(' ', depth * 2).Append(go.name).Append(Describe(go)).Append('\n');
         for (int i = 0; i < t.childCount; i++)
         {

@@ -44,6 +44,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        System.IO.File.AppendAllText("/tmp/testlog.txt", "==== " + GetType().Name + "\n" + Log);
         Engine.Reset();
         backend.Dispose();
         if (Directory.Exists(data)) Directory.Delete(data, true);
@@ -68,6 +69,26 @@ public abstract class GameTest : IDisposable
     {
         var content = new StringContent(fields, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
         return http.PostAsync(DBmanager.phpRoot + page, content).Result.Content.ReadAsStringAsync().Result;
+    }
+
+    /// <summary>The buildings JSON of an account that owns every building the base scene places.</summary>
+    protected const string Owned = "[{\"id\":\"Main Hall\"},{\"id\":\"Metal Mine\"},{\"id\":\"Rocket Repair\"}]";
+
+    /// <summary>The account's fields as login.php answers them (index 1 coins ... 14 penta kills).</summary>
+    protected static string[] Account(string name) { return Post("login.php", "name=" + name + "&password=secret1").Split('\t'); }
+
+    /// <summary>The screen point of a world position, as "x,y".</summary>
+    protected static string Point(Vector3 world)
+    {
+        var p = Camera.main.WorldToScreenPoint(world);
+        return (int)p.x + "," + (int)p.y;
+    }
+
+    /// <summary>A tap on a 3D object, as the world input panel's pointer events send it.</summary>
+    protected void Tap(string name)
+    {
+        var at = Point(Find(name).GetComponent<BoxCollider>().bounds.center);
+        Run("call WorldInput WorldItemSelector.OnPointerDown " + at, "call WorldInput WorldItemSelector.OnPointerUp " + at, "wait 0.1");
     }
 
     /// <summary>An account on the backend, logged in through the Login scene (remember me off).</summary>

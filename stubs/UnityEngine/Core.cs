@@ -239,6 +239,7 @@ namespace UnityEngine
         public Vector2 sizeDelta = new Vector2(100, 100);
     }
 
+    [Serializable]
     public struct LayerMask
     {
         public int value;

@@ -28,7 +28,11 @@ namespace UnityEngine
         internal static int frameCount;
         internal static int pendingScene = -1;
 
+        internal static int requests;
+
         public static bool QuitRequested { get; internal set; }
+        /// <summary>Web requests and pings not answered yet (tests step frames once they are in).</summary>
+        public static int RequestsInFlight { get { return requests; } }
         public static string ActiveScene { get; private set; }
         /// <summary>Called after Update, coroutines and continuations, once a frame (Mirror's SyncVar pass).</summary>
         public static event Action LateFrame;
@@ -101,7 +105,7 @@ namespace UnityEngine
                 for (int n = context.queue.Count; n > 0 && context.queue.TryDequeue(out var item); n--)
                     Run(() => item.Item1(item.Item2));
                 foreach (var r in LiveObjects().SelectMany(g => g.components).OfType<IFrameUpdate>().ToList()) r.FrameUpdate();
-                Run(() => LateFrame?.Invoke());
+                foreach (var handler in LateFrame?.GetInvocationList() ?? new Delegate[0]) Run(() => ((Action)handler)());
                 Resume(c => c.waiting is WaitForEndOfFrame);
 
                 foreach (var o in toDestroy.ToList()) DestroyNow(o);
@@ -211,7 +215,7 @@ namespace UnityEngine
         internal static void LogException(Exception e)
         {
             while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-            Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+            Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + string.Join("\n", (e.StackTrace ?? "").Split('\n').Take(2)));
         }
 
         // Coroutines
@@ -383,7 +387,16 @@ namespace UnityEngine
 
         static bool Serialized(FieldInfo f)
         {
-            return !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+            return !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType);
+        }
+
+        // What Unity's serializer keeps: no dictionaries, delegates or System structs such as DateTime.
+        static bool Serializable(Type t)
+        {
+            if (t.IsArray) return Serializable(t.GetElementType());
+            if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || typeof(UnityEventBase).IsAssignableFrom(t)
+                || t.IsDefined(typeof(SerializableAttribute)) && t.Namespace?.StartsWith("System") != true;
         }
 
         static object CopyValue(object v, Dictionary<object, object> map)
@@ -405,7 +418,6 @@ namespace UnityEngine
                 return copy;
             }
             if (v is UnityEventBase e) return e.CopyPersistent(map);
-            if (!type.IsDefined(typeof(SerializableAttribute))) return null;
             var instance = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             CopyFields(v, instance, type, map);
             return instance;

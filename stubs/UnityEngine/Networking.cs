@@ -54,6 +54,7 @@ namespace UnityEngine.Networking
         // The answer's text; "" when the server can't be reached (Unity leaves the text empty then).
         internal static async Task<string> Fetch(string url, WWWForm form)
         {
+            System.Threading.Interlocked.Increment(ref Engine.requests);
             try
             {
                 using var response = form == null
@@ -66,6 +67,7 @@ namespace UnityEngine.Networking
                 Debug.LogWarning("Request to " + url + " failed: " + e.Message);
                 return "";
             }
+            finally { System.Threading.Interlocked.Decrement(ref Engine.requests); }
         }
     }
 

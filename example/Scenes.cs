@@ -554,11 +554,11 @@ public static class Scenes
         first.tag = "MainCamera";
         first.transform.position = V(0, 5, -10);
         first.transform.rotation = Quaternion.Euler(20, 0, 0);
-        first.gameObject.AddComponent<MoveCamera>();
         var second = Make<Camera>("Camera2");
         second.tag = "MainCamera";
         second.transform.position = V(0, 15, 0);
         second.transform.rotation = Quaternion.Euler(90, 0, 0);
+        second.gameObject.AddComponent<MoveCamera>();
         Make<CameraControl>("CameraControl").cameras = new[] { first, second };
         Make<Grabber>("Grabber");
         var cube = Make<BoxCollider>("Cube");

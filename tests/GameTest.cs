@@ -91,13 +91,16 @@ public abstract class GameTest : IDisposable
         Run("call WorldInput WorldItemSelector.OnPointerDown " + at, "call WorldInput WorldItemSelector.OnPointerUp " + at, "wait 0.1");
     }
 
-    /// <summary>An account on the backend, logged in through the Login scene (remember me off).</summary>
+    /// <summary>An account on the backend, logged in through the Login scene with remember me.</summary>
     protected void LoginAs(string name, string fields = "")
     {
         Post("register.php", "name=" + name + "&password=secret1");
         foreach (var pair in fields.Split('&', StringSplitOptions.RemoveEmptyEntries))
-            Post("set_" + pair.Split('=')[0] + ".php", "name=" + name + "&" + pair);
+        {
+            var field = pair.Split('=')[0];
+            Post("set_" + (field == "skins" ? "skins_purchased" : field) + ".php", "name=" + name + "&" + pair);
+        }
         Load("Login");
-        Run("type login_username " + name, "type login_password secret1", "click loginBtn", "wait 1");
+        Run("type login_username " + name, "type login_password secret1", "toggle rememberMe on", "click loginBtn", "wait 1");
     }
 }

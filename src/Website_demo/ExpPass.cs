@@ -44,9 +44,9 @@ public class ExpPass : MonoBehaviour
             x.value = DBmanager.LevelInt;
 
             //Add Listener and Button State
-            t.GetComponentInChildren<Button>().interactable = (curLevel <= DBmanager.LevelInt);
+            t.GetComponentInChildren<Button>(true).interactable = (curLevel <= DBmanager.LevelInt);
             if(curLevel <= DBmanager.LevelInt)
-                t.GetComponentInChildren<Button>().gameObject.SetActive(!DBmanager.ExpPassCollected.Contains(curLevel));
+                t.GetComponentInChildren<Button>(true).gameObject.SetActive(!DBmanager.ExpPassCollected.Contains(curLevel));
                 
             t.GetComponentInChildren<Button>()?.onClick.RemoveAllListeners();
             t.GetComponentInChildren<Button>()?.onClick.AddListener(() => CollectExpPass(curIndex));

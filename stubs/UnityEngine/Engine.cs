@@ -37,7 +37,7 @@ namespace UnityEngine
         /// <summary>Called after Update, coroutines and continuations, once a frame (Mirror's SyncVar pass).</summary>
         public static event Action LateFrame;
 
-        public static string DataPath { set { Application.dataPath = value; PlayerPrefs.Unload(); } }
+        public static string DataPath { set { System.IO.Directory.CreateDirectory(value); Application.dataPath = value; PlayerPrefs.Unload(); } }
         public static void RegisterScene(string name, Action build) { scenes.Add((name, build)); }
         public static IEnumerable<GameObject> Roots()
         {

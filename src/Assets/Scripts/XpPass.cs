@@ -26,8 +26,8 @@ public class XpPass : MonoBehaviour
 
 	public void Show()
 	{
-		Refresh();
 		gameObject.SetActive(true);
+		Refresh();
 	}
 
 	public void Hide()

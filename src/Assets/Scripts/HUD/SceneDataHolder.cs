@@ -41,8 +41,8 @@ public class SceneDataHolder : MonoBehaviour
         deadScreen.SetActive(true);
         xpEarnings.SetActive(xpEarned > 0);
         metalEarnings.SetActive(metalEarned > 0);
-        xpEarnings.GetComponentInChildren<TMP_Text>().text = xpEarned.ToString();
-        metalEarnings.GetComponentInChildren<TMP_Text>().text = metalEarned.ToString();
+        xpEarnings.GetComponentInChildren<TMP_Text>(true).text = xpEarned.ToString();
+        metalEarnings.GetComponentInChildren<TMP_Text>(true).text = metalEarned.ToString();
 
         survivalTimeTxt.text = SceneData.SecondsToText(survivalTime);
         mostTimeTxt.text = SceneData.SecondsToText(DBmanager.MostTime);

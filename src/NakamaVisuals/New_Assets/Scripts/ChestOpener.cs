@@ -81,8 +81,8 @@ public class ChestOpener : MonoBehaviour
         gemsDrop.SetActive(gemsCount > 0);
         skinDrop.SetActive(selectedSkin != null);
 
-        goldDrop.transform.GetComponentInChildren<TMP_Text>().text = $"{goldCount:0,000}";
-        gemsDrop.transform.GetComponentInChildren<TMP_Text>().text = $"{gemsCount}";
+        goldDrop.transform.GetComponentInChildren<TMP_Text>(true).text = $"{goldCount:0,000}";
+        gemsDrop.transform.GetComponentInChildren<TMP_Text>(true).text = $"{gemsCount}";
 
         if (selectedSkin != null)
         {

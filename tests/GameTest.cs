@@ -44,7 +44,6 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
-        System.IO.File.AppendAllText("/tmp/testlog.txt", "==== " + GetType().Name + "\n" + Log);
         Engine.Reset();
         backend.Dispose();
         if (Directory.Exists(data)) Directory.Delete(data, true);
@@ -98,7 +97,8 @@ public abstract class GameTest : IDisposable
         foreach (var pair in fields.Split('&', StringSplitOptions.RemoveEmptyEntries))
         {
             var field = pair.Split('=')[0];
-            Post("set_" + (field == "skins" ? "skins_purchased" : field) + ".php", "name=" + name + "&" + pair);
+            var page = field == "skins" ? "skins_purchased" : field == "expPass" ? "expPassCollected" : field;
+            Post("set_" + page + ".php", "name=" + name + "&" + pair);
         }
         Load("Login");
         Run("type login_username " + name, "type login_password secret1", "toggle rememberMe on", "click loginBtn", "wait 1");

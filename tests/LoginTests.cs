@@ -27,7 +27,8 @@ public class LoginTests : GameTest
         Load("Login");
         Run("type login_username ann", "type login_password wrong12", "click loginBtn", "wait 1");
         Assert.Equal("Login", Engine.ActiveScene);
-        Assert.Contains("couldn't log you in", Text("MessageDialog/messageTxt"));
+        Assert.Equal("Sorry, We couldn't log you in,\n Error: Error: wrong password", Text("MessageDialog/messageTxt"));
+        Assert.True(Find("loginBtn").GetComponent<UnityEngine.UI.Button>().interactable);
 
         Run("type login_password secret1", "toggle rememberMe on", "click loginBtn", "wait 1");
         Assert.Equal("GameScene", Engine.ActiveScene);

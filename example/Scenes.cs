@@ -65,6 +65,14 @@ public static class Scenes
         Tmp(go.transform, "amount");
         return go;
     }
+    static Camera MainCamera(string name, Vector3 position, Vector3 angles)
+    {
+        var cam = Make<Camera>(name);
+        cam.tag = "MainCamera";
+        cam.transform.position = position;
+        cam.transform.rotation = Quaternion.Euler(angles);
+        return cam;
+    }
     static GameObject[] Objs(Transform parent, params string[] names) { return names.Select(n => Obj(n, parent)).ToArray(); }
     static Vector3 V(float x, float y, float z = 0) { return new Vector3(x, y, z); }
 
@@ -134,10 +142,7 @@ public static class Scenes
     static void GameScene()
     {
         Make<EventSystem>("EventSystem");
-        var cam = Make<Camera>("Main Camera");
-        cam.tag = "MainCamera";
-        cam.transform.position = V(0, 30, -30);
-        cam.transform.rotation = Quaternion.Euler(45, 0, 0);
+        var cam = MainCamera("Main Camera", V(0, 30, -30), V(45, 0));
         cam.gameObject.AddComponent<CameraFrameRate>();
         var canvas = Obj("Canvas").transform;
 
@@ -414,10 +419,8 @@ public static class Scenes
     static void Arena(bool ranked)
     {
         Make<EventSystem>("EventSystem");
-        var cam = Make<Camera>("Main Camera");
-        cam.tag = "MainCamera";
+        var cam = MainCamera("Main Camera", V(0, 0, -10), Vector3.zero);
         cam.orthographic = true;
-        cam.transform.position = V(0, 0, -10);
         var follower = cam.gameObject.AddComponent<CameraFollower>();
         follower.smoothness = 5;
 
@@ -550,14 +553,8 @@ public static class Scenes
     static void Sandbox()
     {
         Make<EventSystem>("EventSystem");
-        var first = Make<Camera>("Camera1");
-        first.tag = "MainCamera";
-        first.transform.position = V(0, 5, -10);
-        first.transform.rotation = Quaternion.Euler(20, 0, 0);
-        var second = Make<Camera>("Camera2");
-        second.tag = "MainCamera";
-        second.transform.position = V(0, 15, 0);
-        second.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var first = MainCamera("Camera1", V(0, 5, -10), V(20, 0));
+        var second = MainCamera("Camera2", V(0, 15, 0), V(90, 0));
         second.gameObject.AddComponent<MoveCamera>();
         Make<CameraControl>("CameraControl").cameras = new[] { first, second };
         Make<Grabber>("Grabber");

@@ -77,7 +77,7 @@ public static class Scenes
     static Vector3 V(float x, float y, float z = 0) { return new Vector3(x, y, z); }
 
     /// <summary>Each null serialized field as Unity's loader leaves it: an Object field gets a new child of its
-    /// type named after the field (filled in turn), a Sprite a placeholder of that name, a string "", a list or
+    /// type named after the field (a script's filled in turn), a Sprite a placeholder of that name, a string "", a list or
     /// array an empty one, a [Serializable] class a new instance. Fields named in keepNull stay null.</summary>
     public static T Fill<T>(T c, params string[] keepNull) where T : Component
     {
@@ -91,7 +91,8 @@ public static class Scenes
                 else if (ft == typeof(Sprite)) v = Resources.GetSprite(f.Name);
                 else if (ft == typeof(GameObject)) v = Obj(f.Name, c.transform);
                 else if (typeof(Transform).IsAssignableFrom(ft)) v = Obj(f.Name, c.transform).transform;
-                else if (typeof(Component).IsAssignableFrom(ft)) v = Fill(Obj(f.Name, c.transform).AddComponent(ft));
+                else if (typeof(MonoBehaviour).IsAssignableFrom(ft)) v = Fill(Obj(f.Name, c.transform).AddComponent(ft));
+                else if (typeof(Component).IsAssignableFrom(ft)) v = Obj(f.Name, c.transform).AddComponent(ft);
                 else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(ft);
                 else if (ft.IsDefined(typeof(SerializableAttribute)) && !typeof(Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
@@ -447,7 +448,7 @@ public static class Scenes
         game.pickupItemsParent = Obj("Pickups").transform;
         game.moon = Pickup("Moon", PickupItem.PickupType.Moon);
         game.star = Pickup("Star", PickupItem.PickupType.Star);
-        game.waitingScreen = Obj("WaitingForPlayers", canvas);
+        game.waitingScreen = Obj("WaitingForPlayers", canvas, ranked);
         game.loadingScreen = Obj("loadingScreen", canvas, false);
         game.metalTxt = Tmp(canvas, "metal");
 

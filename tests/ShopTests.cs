@@ -72,7 +72,7 @@ public class ShopTests : GameTest
     {
         LoginAs("pilot", "metal=500&skins=Default&buildings=" + Owned);
         Tap("Rocket Repair");
-        Run("click repairRocketsBtn", "click SkinItem(Clone)#2");
+        Run("click repairRocketsBtn", "click SkinItem(Clone)#2", "click CloseSkins", "click repairRocketsBtn");
         Assert.Equal("300", Text("Buy/price"));
         Run("click Buy", "wait 1");
         Assert.Equal("200", Account("pilot")[3]);

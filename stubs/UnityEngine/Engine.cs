@@ -387,7 +387,7 @@ namespace UnityEngine
 
         static bool Serialized(FieldInfo f)
         {
-            return !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType);
+            return !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType);
         }
 
         // What Unity's serializer keeps: no dictionaries, delegates or System structs such as DateTime.

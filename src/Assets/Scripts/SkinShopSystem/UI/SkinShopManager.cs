@@ -32,8 +32,8 @@ public class SkinShopManager : MonoBehaviour
     }
     public void Show()
     {
-        Populate();
         popup.SetActive(true);
+        Populate();
     }
     public void Populate()
     {

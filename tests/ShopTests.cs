@@ -108,6 +108,7 @@ public class ShopTests : GameTest
         Assert.Equal("6", Account("veteran")[2]);
         Assert.Equal("10", Account("veteran")[7]);
         Assert.False(Shown("Pass1/collect"));
+        Assert.DoesNotContain("NullReferenceException", Log);
     }
 
     [Fact]

@@ -34,7 +34,6 @@ namespace Mirror
         }
 
         public bool isServer { get { return NetworkServer.active; } }
-        public bool isClient { get { return NetworkManager.clientActive; } }
         public bool isLocalPlayer { get { return NetworkManager.localPlayer != null && NetworkManager.localPlayer == gameObject; } }
 
         static void SyncHooks()
@@ -75,7 +74,6 @@ namespace Mirror
         public static NetworkManager singleton;
         public static List<Transform> startPositions = new List<Transform>();
         internal static GameObject localPlayer;
-        internal static bool clientActive;
 
         public string networkAddress = "localhost";
         public GameObject playerPrefab;
@@ -86,7 +84,7 @@ namespace Mirror
         void OnDestroy()
         {
             if (singleton != this) return;
-            NetworkServer.active = clientActive = false;
+            NetworkServer.active = false;
             localPlayer = null;
             NetworkServer.spawned.Clear();
             singleton = null;
@@ -104,7 +102,7 @@ namespace Mirror
         {
             Debug.Log("Client connecting to " + networkAddress + ":" + Port
                 + " (Mirror stand-in: no server can be reached from here, running as host)");
-            NetworkServer.active = clientActive = true;
+            NetworkServer.active = true;
             localPlayer = SpawnPlayer();
         }
 
@@ -123,7 +121,7 @@ namespace Mirror
         {
             foreach (var go in NetworkServer.spawned) if (go != null) Destroy(go);
             NetworkServer.spawned.Clear();
-            NetworkServer.active = clientActive = false;
+            NetworkServer.active = false;
             localPlayer = null;
             Debug.Log("Client stopped");
         }

@@ -488,6 +488,10 @@ public static class Scenes
         kills.sprites = new[] { "double", "triple", "quad", "penta" }.Select(Resources.GetSprite).ToArray();
         Fill(kills);
         Fill(Make<FPSCounter>("FPS", canvas));
+        if (ranked) return;
+        var menu = Make<MinigameMenu>("MinigameMenu", canvas);
+        Btn(menu.transform, "PlayAgain", menu, "OnPlay");
+        Btn(menu.transform, "Back", menu, "OnBack");
     }
 
     static GameObject Ship()

@@ -112,7 +112,9 @@ public class BaseTests : GameTest
     public void MainHallCameraGoesInsideWhereHumansAndWorldButtonsAnswer()
     {
         LoginAs("visitor");
-        Run("click EnterHall", "wait 2");
+        Run("call WorldInput CameraManager.OnMouseDown 500,500", "call WorldInput CameraManager.OnMouseMove 600,500");
+        Assert.Equal(-5, Camera.main.transform.position.x, 3);
+        Run("call WorldInput CameraManager.OnMouseUp 600,500", "click EnterHall", "wait 2");
         Assert.True(Selector.insideHall);
         Assert.True(Vector3.Distance(Camera.main.transform.position, Find("HallView").transform.position) <= 2);
         Tap("Shopkeeper");

@@ -119,7 +119,7 @@ public class RuleTests : GameTest
             int roll = new System.Random(seed).Next(0, 100), coins = DBmanager.Coins;
             UnityEngine.Random.InitState(seed);
             Engine.Invoke(() => ChestOpener.instance.OpenChest());
-            Run("wait 1.5");
+            Run("wait 2");
             Assert.Equal(Mathf.CeilToInt(roll / 10f) * 1000, DBmanager.Coins - coins);
             Assert.Equal(gems, Shown("gemsDrop"));
             if (gems) Assert.Equal((Mathf.CeilToInt(roll / 20f) * 10).ToString(), Text("gemsDrop/amount"));

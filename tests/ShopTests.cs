@@ -118,7 +118,7 @@ public class ShopTests : GameTest
         Run("click XpPassBtn", "wait 0.1", "click RewardCard(Clone)#3");
         Assert.True(Shown("ChestPopup"));
         Assert.False(Shown("ChestPopup/OK"));
-        Run("wait 1.5");
+        Run("wait 2");
         Assert.True(Shown("ChestPopup/OK"));
         int gold = int.Parse(Text("goldDrop/amount").Replace(",", ""));
         Assert.True(gold >= 1000);

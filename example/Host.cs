@@ -84,13 +84,14 @@ public static class Host
     public static GameObject Find(string path)
     {
         var names = path.Split('/');
-        foreach (var root in Engine.Roots())
-            foreach (var start in root.GetComponentsInChildren<Transform>())
-            {
-                var t = Step(start.parent == null ? new[] { start } : Children(start.parent), names[0]);
-                foreach (var n in names.Skip(1)) t = t == null ? null : Step(Children(t), n);
-                if (t != null) return t.gameObject;
-            }
+        var roots = Engine.Roots().Select(g => g.transform).ToArray();
+        var siblingGroups = roots.SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(Children).Prepend(roots);
+        foreach (var siblings in siblingGroups)
+        {
+            var t = Step(siblings, names[0]);
+            foreach (var n in names.Skip(1)) t = t == null ? null : Step(Children(t), n);
+            if (t != null) return t.gameObject;
+        }
         throw new ArgumentException("No active object at " + path);
     }
 

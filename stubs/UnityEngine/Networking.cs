@@ -33,19 +33,17 @@ namespace UnityEngine.Networking
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         readonly string url;
         readonly WWWForm form;
-        Task<string> request;
 
         UnityWebRequest(string url, WWWForm form) { this.url = url; this.form = form; }
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, null); }
         public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, formData ?? new WWWForm()); }
 
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
-        public bool isDone { get { return request != null && request.IsCompleted; } }
+        public bool isDone { get { return downloadHandler.request != null && downloadHandler.request.IsCompleted; } }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            request = Fetch(url, form);
-            request.ContinueWith(t => downloadHandler.text = t.Result);
+            downloadHandler.request = Fetch(url, form);
             return new UnityWebRequestAsyncOperation(this);
         }
 
@@ -75,11 +73,12 @@ namespace UnityEngine.Networking
     {
         readonly UnityWebRequest request;
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) { this.request = request; }
-        public override bool isDone { get { return request.isDone && request.downloadHandler.text != null; } }
+        public override bool isDone { get { return request.isDone; } }
     }
 
     public class DownloadHandler
     {
-        public string text { get; internal set; }
+        internal Task<string> request;
+        public string text { get { return request != null && request.IsCompleted ? request.Result : null; } }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's web requests (Unity is not available here): UnityWebRequest, WWW and WWWForm do real
-// HTTP (form-urlencoded POST, or GET) on the thread pool; the loop polls isDone, as Unity's scripts do.
+// HTTP (form-urlencoded POST, or GET) on the thread pool; the loop polls isDone, as Unity's scripts do. As in Unity,
+// a request is done (and has its text) only from a frame later than the one that sent it.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -18,9 +19,10 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction
     {
         readonly Task<string> request;
+        readonly int sentFrame = Engine.frameCount;
         public WWW(string url) { request = UnityWebRequest.Fetch(url, null); }
         public WWW(string url, WWWForm form) { request = UnityWebRequest.Fetch(url, form); }
-        public bool isDone { get { return request.IsCompleted; } }
+        public bool isDone { get { return Engine.frameCount > sentFrame && request.IsCompleted; } }
         public string text { get { return isDone ? request.Result : ""; } }
         public override bool keepWaiting { get { return !isDone; } }
     }
@@ -39,10 +41,11 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, formData ?? new WWWForm()); }
 
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
-        public bool isDone { get { return downloadHandler.request != null && downloadHandler.request.IsCompleted; } }
+        public bool isDone { get { return downloadHandler.isDone; } }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
+            downloadHandler.sentFrame = Engine.frameCount;
             downloadHandler.request = Fetch(url, form);
             return new UnityWebRequestAsyncOperation(this);
         }
@@ -79,6 +82,8 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal Task<string> request;
-        public string text { get { return request != null && request.IsCompleted ? request.Result : null; } }
+        internal int sentFrame;
+        internal bool isDone { get { return request != null && Engine.frameCount > sentFrame && request.IsCompleted; } }
+        public string text { get { return isDone ? request.Result : null; } }
     }
 }

@@ -38,6 +38,7 @@ public class BaseTests : GameTest
         Run("click BuyGoldMine", "wait 1");
         Assert.Contains("Gold Mine", Account("builder")[5]);
         Assert.False(Shown("BuyGoldMine"));
+        Assert.True(Shown("Gold Mine"));
     }
 
     [Fact]

@@ -74,11 +74,12 @@ public class MinigameTests : GameTest
     public void LeavingThePlayzoneKillsAndTheDeadScreenRestartsOrGoesBack()
     {
         EnterArena("faller");
+        Run("wait 3");
         MinigameManager.instance.mapRadius = 3;
         Run("wait 1");
         Assert.True(Local.dead);
         Assert.True(Shown("DeadScreen"));
-        Assert.Equal("0:00", Text("DeadScreen/survivalTime"));
+        Assert.Equal("0:03", Text("DeadScreen/survivalTime"));
         Assert.Contains("<b>faller</b> was killed by <b>Playzone</b>", Killfeed);
         Run("click Restart", "wait 0.1");
         Assert.False(Local.dead);

@@ -23,20 +23,21 @@ public class ShopTests : GameTest
     [Fact]
     public void ItemShopSellsTheSelectedItemIntoTheInventory()
     {
-        LoginAs("shopper", "coins=5000&gems=50&buildings=" + Owned);
+        LoginAs("shopper", "coins=5000&gems=8&buildings=" + Owned);
         Run("click ItemShopBtn", "wait 0.1", "click Helmet");
         Assert.Equal("Helmet", Text("ItemShop/itemTxt"));
         Assert.Equal("400", Text("ItemShop/priceTxt"));
         Run("click buyBtn", "wait 1");
         var account = Account("shopper");
-        Assert.Equal(new[] { "4600", "45" }, account.Skip(1).Take(2));
+        Assert.Equal(new[] { "4600", "3" }, account.Skip(1).Take(2));
         Assert.Equal("[{\"Item\":\"Helmet\",\"Count\":1}]", account[8]);
+        Assert.False(Find("buyBtn").GetComponent<Button>().interactable);
     }
 
     [Fact]
     public void SellMenuPutsAnInventoryItemOnTheMarketForTheAskedPrice()
     {
-        LoginAs("seller", "inventory=[{\"Item\":\"Helmet\",\"Count\":1}]&buildings=" + Owned);
+        LoginAs("seller", "coins=500&gems=6&inventory=[{\"Item\":\"Helmet\",\"Count\":1}]&buildings=" + Owned);
         Run("click SellBtn", "wait 0.1");
         Assert.Equal("icon_helmet", Find("Slot1/img").GetComponent<Image>().sprite.name);
         Assert.False(Find("Slot2").GetComponent<Button>().interactable);
@@ -46,6 +47,9 @@ public class ShopTests : GameTest
         Run("click sellBtn", "wait 1");
         Assert.Contains("\"seller\":\"seller\",\"item\":\"Helmet\",\"coins\":100", Post("get_trades.php", ""));
         Assert.Equal("[]", Account("seller")[8]);
+        Run("click CloseSell", "click ItemShopBtn", "wait 0.1", "click Helmet", "click buyBtn", "wait 1", "click CloseItemShop", "click SellBtn");
+        Assert.True(Find("Slot1").GetComponent<Button>().interactable);
+        Assert.DoesNotContain("NEED MORE SLOTS", Log);
     }
 
     [Fact]
@@ -72,7 +76,10 @@ public class ShopTests : GameTest
     {
         LoginAs("pilot", "metal=500&skins=Default&buildings=" + Owned);
         Tap("Rocket Repair");
-        Run("click repairRocketsBtn", "click SkinItem(Clone)#2", "click CloseSkins", "click repairRocketsBtn");
+        Run("click repairRocketsBtn", "click SkinItem(Clone)#2", "click CloseSkins");
+        Load("GameScene");
+        Tap("Rocket Repair");
+        Run("click repairRocketsBtn");
         Assert.Equal("300", Text("Buy/price"));
         Run("click Buy", "wait 1");
         Assert.Equal("200", Account("pilot")[3]);
@@ -100,12 +107,12 @@ public class ShopTests : GameTest
     public void LevelPassPaysGemsForEachTenLevelsReached()
     {
         LoginAs("veteran", "xp=10000&gems=1&buildings=" + Owned);
-        Run("click ExpPassBtn", "wait 0.1");
+        Run("click ExpPassBtn", "wait 0.1", "click CloseExpPass", "click Button_Shop", "click Gem", "click FreeGems", "wait 1", "click ExpPassBtn");
         Assert.Equal("Reach Level 10", Text("Pass1/title"));
         Assert.Equal("10 / 20", Text("Pass2/progress/progressTxt"));
         Assert.False(Find("Pass2/collect").GetComponent<Button>().interactable);
         Run("click Pass1/collect", "wait 1");
-        Assert.Equal("6", Account("veteran")[2]);
+        Assert.Equal("1006", Account("veteran")[2]);
         Assert.Equal("10", Account("veteran")[7]);
         Assert.False(Shown("Pass1/collect"));
         Assert.DoesNotContain("NullReferenceException", Log);

@@ -221,7 +221,7 @@ public class DBmanager : MonoBehaviour
         OnStateChanged.Invoke();
     }
 
-    public static async void SetGems(int newValue, bool justOffline = false)
+    public static async Task SetGems(int newValue, bool justOffline = false)
     {
         WWWForm form = new WWWForm();
         form.AddField("name", username);

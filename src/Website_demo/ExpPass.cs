@@ -37,8 +37,8 @@ public class ExpPass : MonoBehaviour
             t.GetChild(1).GetComponent<TMP_Text>().text = "Reach Level " + curLevel;
 
             //Update Progress Slider
-            Slider x = t.GetComponentInChildren<Slider>();
-            x.GetComponentInChildren<TMP_Text>().text = DBmanager.LevelInt + " / " + curLevel;
+            Slider x = t.GetComponentInChildren<Slider>(true);
+            x.GetComponentInChildren<TMP_Text>(true).text = DBmanager.LevelInt + " / " + curLevel;
             x.minValue = 0;
             x.maxValue = curLevel;
             x.value = DBmanager.LevelInt;

@@ -504,10 +504,10 @@ public class SpaceshipController : NetworkBehaviour {
         this.dead = true;
         this.Scores = 0;
         this.Kills = 0;
-        this.startedTime = NetworkTime.time;
         this.trailTime = 1;
         this.trailMgr.trail.time = trailTime;
         RpcDie(killer);
+        this.startedTime = NetworkTime.time;
         this.gameObject.SetActive(false);
     }
 

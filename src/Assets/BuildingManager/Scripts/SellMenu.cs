@@ -186,8 +186,8 @@ public class SellMenu : MonoBehaviour
 
     public void OpenSellMenu()
     {
-        Clear();
         gameObject.SetActive(true);
+        Clear();
     }
 
     public void CloseSellMenu()

@@ -37,6 +37,7 @@ public class BuildingManager : MonoBehaviour
             {
                 if (s.id == building.buildingData.buildingName)
                 {
+                    building.gameObject.SetActive(true);
                     building.curLevel = s.level;
                     building.lastCollected = s.lastCollectedTimestamp;
                     break;

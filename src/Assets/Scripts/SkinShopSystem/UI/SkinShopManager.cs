@@ -94,7 +94,7 @@ public class SkinShopManager : MonoBehaviour
             btn_Equip.gameObject.SetActive(false);
 
             btn_Buy.interactable = DBmanager.Metal >= data.price;
-            btn_Buy.GetComponentInChildren<TMP_Text>().text = data.price.ToString();
+            btn_Buy.GetComponentInChildren<TMP_Text>(true).text = data.price.ToString();
         }
 
 

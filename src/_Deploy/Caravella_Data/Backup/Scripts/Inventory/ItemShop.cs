@@ -49,7 +49,7 @@ public class ItemShop : MonoBehaviour
 		buyBtn.interactable = false;
 
 		await DBmanager.SetCoins(DBmanager.Coins - selectedItem.price, false);
-		DBmanager.SetGems(DBmanager.Gems - selectedItem.gems, false);
+		await DBmanager.SetGems(DBmanager.Gems - selectedItem.gems, false);
 
 		DBmanager.AddInventoryItem(selectedItem);
 		SelectShopItem(selectedItem);

@@ -148,11 +148,12 @@ public static class Host
         var go = t.gameObject;
         if (!go.activeSelf || go.GetComponent<CanvasGroup>() is CanvasGroup g && g != null && g.alpha <= 0) return;
         sb.Append(' ', depth * 2).Append(go.name).Append(Describe(go)).Append('\n');
-        for (int i = 0; i < t.childCount; i++)
+        var shown = Children(t).Where(c => c.gameObject.activeSelf).ToArray();
+        for (int i = 0; i < shown.Length; i++)
         {
-            var child = t.GetChild(i);
+            var child = shown[i];
             int same = 1;
-            while (i + same < t.childCount && t.GetChild(i + same).name == child.name && child.childCount == 0 && Describe(child.gameObject) == "") same++;
+            while (i + same < shown.Length && shown[i + same].name == child.name && child.childCount == 0 && Describe(child.gameObject) == "") same++;
             if (same > 2) { sb.Append(' ', depth * 2 + 2).Append(child.name).Append(" x").Append(same).Append('\n'); i += same - 1; }
             else Print(child, depth + 1, sb);
         }

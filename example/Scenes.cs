@@ -187,7 +187,9 @@ public static class Scenes
         cameras.mainHallInterior = Obj("MainHallInterior", null, false);
         cameras.leaveHallBtn = Btn(canvas, "LeaveHall", cameras, "LeaveMainHall").gameObject;
         cameras.leaveHallBtn.SetActive(false);
-        Btn(canvas, "EnterHall", cameras, "JoinMainHall");
+        var enterHall = Btn(canvas, "EnterHall", cameras, "JoinMainHall").gameObject;
+        enterHall.GetComponent<Button>().onClick.AddPersistentListener(enterHall, "SetActive", false);
+        cameras.leaveHallBtn.GetComponent<Button>().onClick.AddPersistentListener(enterHall, "SetActive", true);
 
         var hud = Make<GameManager>("HUD", canvas);
         var h = hud.transform;
@@ -414,6 +416,7 @@ public static class Scenes
         door.transform.localPosition = V(2, 1, 0);
         door.gameObject.AddComponent<WorldspaceButton>().OnClick = new UnityEngine.Events.UnityEvent();
         door.GetComponent<WorldspaceButton>().OnClick.AddPersistentListener(cameras, "LeaveMainHall");
+        door.GetComponent<WorldspaceButton>().OnClick.AddPersistentListener(enterHall, "SetActive", true);
     }
 
     // Minigame and MinigameRanked: the arena with networking, pickups, the HUD and the ship prefab.

@@ -117,6 +117,7 @@ public class BaseTests : GameTest
         Assert.Equal(-5, Camera.main.transform.position.x, 3);
         Run("call WorldInput CameraManager.OnMouseUp 600,500", "click EnterHall", "wait 2");
         Assert.True(Selector.insideHall);
+        Assert.False(Shown("EnterHall"));
         Assert.True(Vector3.Distance(Camera.main.transform.position, Find("HallView").transform.position) <= 2);
         Tap("Shopkeeper");
         Assert.True(Shown("Greeting"));
@@ -126,5 +127,10 @@ public class BaseTests : GameTest
         Assert.False(Selector.insideHall);
         Assert.False(Shown("LeaveHall"));
         Assert.False(Shown("MainHallInterior"));
+        Assert.True(Shown("EnterHall"));
+        var outside = Camera.main.transform.position;
+        Run("click EnterHall", "wait 2", "click LeaveHall", "wait 2");
+        Assert.True(Shown("EnterHall"));
+        Assert.True(Vector3.Distance(outside, Camera.main.transform.position) <= 2);
     }
 }

@@ -17,7 +17,7 @@ public class LoginTests : GameTest
         Load("Login");
         Run("type reg_username bob", "type reg_password secret2", "click regBtn", "wait 1");
         Assert.Equal("Login", Engine.ActiveScene);
-        Assert.StartsWith("Sorry, We couldn't Register you,\n Error: Error:", Text("MessageDialog/messageTxt"));
+        Assert.Equal("Sorry, We couldn't Register you,\n Error: name already taken", Text("MessageDialog/messageTxt"));
     }
 
     [Fact]
@@ -27,7 +27,7 @@ public class LoginTests : GameTest
         Load("Login");
         Run("type login_username ann", "type login_password wrong12", "click loginBtn", "wait 1");
         Assert.Equal("Login", Engine.ActiveScene);
-        Assert.Equal("Sorry, We couldn't log you in,\n Error: Error: wrong password", Text("MessageDialog/messageTxt"));
+        Assert.Equal("Sorry, We couldn't log you in,\n Error: wrong password", Text("MessageDialog/messageTxt"));
         Assert.True(Find("loginBtn").GetComponent<UnityEngine.UI.Button>().interactable);
 
         Run("type login_password secret1", "toggle rememberMe on", "click loginBtn", "wait 1");

@@ -54,7 +54,7 @@ public class RuleTests : GameTest
             Assert.Equal(message, Text("MessageDialog/messageTxt"));
             Run("click MessageDialog/actionBtn");
         }
-        Assert.StartsWith("Error: unknown user", Post("login.php", "name=bob&password=secret1"));
+        Assert.Equal("unknown user", Post("login.php", "name=bob&password=secret1"));
     }
 
     [Fact]

@@ -122,13 +122,13 @@ namespace Backend
                 if (text == null)
                 {
                     code = 404;
-                    text = "Error: unknown page '" + page + "'";
+                    text = "unknown page '" + page + "'";
                 }
             }
             catch (Exception e)
             {
                 code = 500;
-                text = "Error: " + e.Message;
+                text = e.Message;
             }
 
             try
@@ -154,23 +154,23 @@ namespace Backend
             if (Setters.TryGetValue(page, out var setter))
             {
                 string value = Field(setter.Field);
-                if (user == null) return "Error: unknown user";
-                if (value == null) return $"Error: missing field '{setter.Field}'";
-                return setter.Set(user, value) ? "0" : $"Error: '{setter.Field}' must be an integer";
+                if (user == null) return "unknown user";
+                if (value == null) return $"missing field '{setter.Field}'";
+                return setter.Set(user, value) ? "0" : $"'{setter.Field}' must be an integer";
             }
 
             switch (page)
             {
                 case "register.php":
                     string password = Field("password");
-                    if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password)) return "Error: name and password are required";
-                    if (user != null) return "Error: name already taken";
+                    if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(password)) return "name and password are required";
+                    if (user != null) return "name already taken";
                     accounts[name] = new Account { Password = password };
                     return "0";
 
                 case "login.php":
-                    if (user == null) return "Error: unknown user";
-                    if (user.Password != Field("password")) return "Error: wrong password";
+                    if (user == null) return "unknown user";
+                    if (user.Password != Field("password")) return "wrong password";
                     return string.Join("\t", "0", user.Coins, user.Gems, user.Metal, user.Trophies, user.Buildings, user.Xp,
                         user.ExpPass, user.Inventory, user.Skins, user.MostTime, user.Double, user.Triple, user.Quad, user.Penta);
 
@@ -181,14 +181,14 @@ namespace Backend
                     return status;
 
                 case "add_trade.php":
-                    if (user == null) return "Error: unknown user";
+                    if (user == null) return "unknown user";
                     var amounts = new int[4];
                     string[] keys = { "coins", "gems", "metals", "oxygen" };
                     for (int i = 0; i < keys.Length; i++)
                     {
                         string raw = Field(keys[i]);
                         if (raw != null && (!int.TryParse(raw, out amounts[i]) || amounts[i] < 0))
-                            return $"Error: '{keys[i]}' must be a non-negative integer";
+                            return $"'{keys[i]}' must be a non-negative integer";
                     }
                     trades.Add(new Trade
                     {
@@ -206,15 +206,15 @@ namespace Backend
                     })));
 
                 case "accept_trade.php":
-                    if (!int.TryParse(Field("id"), out int id)) return "Error: trade id must be an integer";
+                    if (!int.TryParse(Field("id"), out int id)) return "trade id must be an integer";
                     Trade trade = trades.Find(t => t.Id == id);
-                    if (trade == null) return "Error: trade not found";
-                    if (user == null) return "Error: unknown user";
-                    if (name == trade.Seller) return "Error: cannot accept your own trade";
-                    if (user.Coins < trade.Coins) return "Error: not enough coins";
-                    if (user.Gems < trade.Gems) return "Error: not enough gems";
-                    if (user.Metal < trade.Metals) return "Error: not enough metal";
-                    if (user.Trophies < trade.Oxygen) return "Error: not enough oxygen (trophies)";
+                    if (trade == null) return "trade not found";
+                    if (user == null) return "unknown user";
+                    if (name == trade.Seller) return "cannot accept your own trade";
+                    if (user.Coins < trade.Coins) return "not enough coins";
+                    if (user.Gems < trade.Gems) return "not enough gems";
+                    if (user.Metal < trade.Metals) return "not enough metal";
+                    if (user.Trophies < trade.Oxygen) return "not enough oxygen (trophies)";
                     Pay(user, trade, -1);
                     if (accounts.TryGetValue(trade.Seller, out Account seller))
                         Pay(seller, trade, 1);
@@ -244,7 +244,7 @@ namespace Backend
 
         string Matchmake(string name, string region)
         {
-            if (string.IsNullOrEmpty(name) || region == null) return "Error: name and region are required";
+            if (string.IsNullOrEmpty(name) || region == null) return "name and region are required";
             if (matchedPending.Remove(name)) return RankedPort.ToString();
 
             if (!queues.TryGetValue(region, out var queue))

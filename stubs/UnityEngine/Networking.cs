@@ -18,12 +18,11 @@ namespace UnityEngine
 
     public class WWW : CustomYieldInstruction
     {
-        readonly Task<string> request;
-        readonly int sentFrame = Engine.frameCount;
-        public WWW(string url) { request = UnityWebRequest.Fetch(url, null); }
-        public WWW(string url, WWWForm form) { request = UnityWebRequest.Fetch(url, form); }
-        public bool isDone { get { return Engine.frameCount > sentFrame && request.IsCompleted; } }
-        public string text { get { return isDone ? request.Result : ""; } }
+        readonly DownloadHandler answer = new DownloadHandler { sentFrame = Engine.frameCount };
+        public WWW(string url) { answer.request = UnityWebRequest.Fetch(url, null); }
+        public WWW(string url, WWWForm form) { answer.request = UnityWebRequest.Fetch(url, form); }
+        public bool isDone { get { return answer.isDone; } }
+        public string text { get { return answer.text ?? ""; } }
         public override bool keepWaiting { get { return !isDone; } }
     }
 }

@@ -411,6 +411,7 @@ public static class Scenes
         human.OnInteraction = new UnityEngine.Events.UnityEvent();
         human.OnInteraction.AddPersistentListener(itemShop.gameObject, "SetActive", true);
         human.OnClose = new UnityEngine.Events.UnityEvent();
+        human.OnClose.AddPersistentListener(itemShop.gameObject, "SetActive", false);
         var door = Make<BoxCollider>("Exit", hall);
         door.gameObject.layer = BuildingsLayer;
         door.transform.localPosition = V(2, 1, 0);

@@ -124,6 +124,7 @@ public class BaseTests : GameTest
         Assert.True(Shown("ItemShop"));
         Tap("Exit");
         Run("wait 2");
+        Assert.False(Shown("ItemShop"));
         Assert.False(Selector.insideHall);
         Assert.False(Shown("LeaveHall"));
         Assert.False(Shown("MainHallInterior"));

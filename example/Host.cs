@@ -46,7 +46,12 @@ public static class Host
         switch (words[0])
         {
             case "wait":
-                for (float t = 0, end = Float(Arg(1)); t < end; t += Time.deltaTime) Frame();
+                if (!float.TryParse(Arg(1), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var end))
+                {
+                    Console.WriteLine("wait needs a number of seconds, not \"" + Arg(1) + "\"");
+                    return;
+                }
+                for (float t = 0; t < end; t += Time.deltaTime) Frame();
                 return;
             case "screen":
                 Console.Write(Screen());
@@ -153,11 +158,13 @@ public static class Host
         {
             var child = shown[i];
             int same = 1;
-            while (i + same < shown.Length && shown[i + same].name == child.name && child.childCount == 0 && Describe(child.gameObject) == "") same++;
+            while (i + same < shown.Length && shown[i + same].name == child.name && Bare(child) && Bare(shown[i + same])) same++;
             if (same > 2) { sb.Append(' ', depth * 2 + 2).Append(child.name).Append(" x").Append(same).Append('\n'); i += same - 1; }
             else Print(child, depth + 1, sb);
         }
     }
+
+    static bool Bare(Transform t) { return t.childCount == 0 && Describe(t.gameObject) == ""; }
 
     static string Describe(GameObject go)
     {

@@ -54,6 +54,14 @@ public class BaseTests : GameTest
         Assert.True(Shown("infoMenu/Tier1"));
         Assert.False(Shown("infoMenu/Tier2"));
 
+        // A press that travels far at the same distance from the corner is neither a hold nor a tap.
+        var at = Point(Find("Metal Mine").GetComponent<BoxCollider>().bounds.center).Split(',');
+        var away = at[1] + "," + at[0];
+        Run("call WorldInput WorldItemSelector.OnPointerDown " + at[0] + "," + at[1], "call WorldInput WorldItemSelector.OnPointerMove " + away, "wait 1");
+        Assert.False(Selector.isMovingBuilding);
+        Run("call WorldInput WorldItemSelector.OnPointerUp " + away);
+        Assert.Equal("Metal Mine", Selector.selectedBuilding.buildingData.buildingName);
+
         Run("call WorldInput WorldItemSelector.OnPointerDown 100,1000", "call WorldInput WorldItemSelector.OnPointerUp 100,1000");
         Assert.Null(Selector.selectedBuilding);
         Assert.False(Shown("infoBtn"));
@@ -132,6 +140,10 @@ public class BaseTests : GameTest
         var outside = Camera.main.transform.position;
         Run("click EnterHall", "wait 2", "click LeaveHall", "wait 2");
         Assert.True(Shown("EnterHall"));
+        Assert.True(Vector3.Distance(outside, Camera.main.transform.position) <= 2);
+        outside = Camera.main.transform.position;
+        Run("click EnterHall", "wait 0.1", "click LeaveHall", "wait 2");
+        Assert.False(Shown("MainHallInterior"));
         Assert.True(Vector3.Distance(outside, Camera.main.transform.position) <= 2);
     }
 }

@@ -39,6 +39,11 @@ public class LoginTests : GameTest
         Run("wait 1");
         Assert.Equal("GameScene", Engine.ActiveScene);
         Assert.True(DBmanager.LoggedIn);
+
+        DBmanager.LogOut();
+        backend.Dispose();
+        Load("Login");
+        Assert.True(Find("loginBtn").GetComponent<UnityEngine.UI.Button>().interactable);
     }
 
     [Fact]
@@ -80,6 +85,30 @@ public class LoginTests : GameTest
         Run("click Auto");
         Assert.Equal("Auto - Local", Text("SelectedRegion"));
         Assert.False(PlayerPrefs.HasKey("regionOverride"));
+    }
+
+    [Fact]
+    public void ASavedRegionIsUsedFromTheStartAndAnUnreachableServerIsNeverTheFastest()
+    {
+        PlayerPrefs.SetString("regionOverride", "Local");
+        RegionManager regions = null;
+        Engine.Invoke(() =>
+        {
+            var go = new GameObject("Regions");
+            go.SetActive(false);
+            regions = go.AddComponent<RegionManager>();
+            foreach (var (name, ip) in new[] { ("Down", "unreachable.invalid"), ("Local", "127.0.0.1") })
+                regions.servers.Add(new RegionServerData { name = name, ip = ip, pingTxts = new[] { new GameObject(name + "Ping").AddComponent<TMPro.TMP_Text>() },
+                    btn_select = new GameObject(name).AddComponent<UnityEngine.UI.Button>() });
+            regions.btn_auto = new GameObject("Auto").AddComponent<UnityEngine.UI.Button>();
+            regions.selectedServerTxts = new TMPro.TMP_Text[0];
+            go.SetActive(true);
+        });
+        Run("wait 1");
+        Assert.Equal("Local", RegionManager.selectedServer.name);
+        Run("click Auto", "wait 3");
+        Assert.Equal("Local", RegionManager.selectedServer.name);
+        Assert.Equal(Color.red, regions.servers[0].pingTxts[0].color);
     }
 
     [Fact]

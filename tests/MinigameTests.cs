@@ -29,6 +29,8 @@ public class MinigameTests : GameTest
             .Select(t => Object.FindObjectsOfType<PickupItem>().Count(p => p.type == t)));
         Run("call Joystick Joystick.pointerDown 100,100", "call Joystick Joystick.onDrag 200,100", "wait 1");
         Assert.True(Up(Local.transform).x > 0.9f);
+        Run("call Joystick Joystick.onDrag 105,100");
+        Assert.Equal(Vector2.zero, Find("Joystick").GetComponent<Joystick>().input);
         Run("key F", "wait 0.1");
         Assert.True(Shown("boostBtn"));
         Run("call HUD SceneDataHolder.OnBoostDown", "wait 0.1");
@@ -116,7 +118,7 @@ public class MinigameTests : GameTest
         Run("join", "wait 0.5");
         Assert.False(Shown("WaitingForPlayers"));
         Assert.True(Local.transform.position.y > 1);
-        Assert.Equal("0", Text("Row1/score"));
+        Assert.Equal("0.0 %", Text("Row1/score"));
     }
 
     [Fact]

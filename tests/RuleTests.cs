@@ -14,6 +14,22 @@ public class RuleTests : GameTest
     }
 
     [Fact]
+    public void ScreenFoldsOnlyRunsOfBareSiblingsAndAWaitWithoutSecondsIsRefused()
+    {
+        Engine.Invoke(() =>
+        {
+            var list = new GameObject("List").transform;
+            for (int i = 0; i < 3; i++) new GameObject("Item").transform.SetParent(list, false);
+            var label = new GameObject("Label").AddComponent<TMPro.TMP_Text>();
+            label.text = "third";
+            label.transform.SetParent(list.GetChild(2), false);
+        });
+        Assert.Contains("\"third\"", Host.Screen());
+        Run("wait", "wait soon");
+        Assert.Contains("wait needs a number of seconds, not \"soon\"", Log);
+    }
+
+    [Fact]
     public void LevelComesFromXpAndTheNextLevelNeedsItsSquareTimesHundred()
     {
         foreach (var (xp, level, next) in new[] { (0, 0.9f, 100), (250, 1.58f, 400), (400, 1.9f, 400), (1000, 3.16f, 1600) })
@@ -155,11 +171,11 @@ public class RuleTests : GameTest
         var board = Object.FindObjectOfType<Leaderboard>();
         Engine.Invoke(board.RefreshLeaderboard);
         Assert.Equal(new[] { "1. racer", "2. Ann" }, new[] { Text("Row1"), Text("Row2") });
-        Assert.Equal("50.0 %", Text("Row2/score"));
+        Assert.Equal("10", Text("Row2/score"));
         Assert.False(Shown("Row3"));
         board.isRanked = true;
         Engine.Invoke(board.RefreshLeaderboard);
         Assert.Equal(new[] { "1. Ann", "2. racer" }, new[] { Text("Row1"), Text("Row2") });
-        Assert.Equal("10", Text("Row1/score"));
+        Assert.Equal("50.0 %", Text("Row1/score"));
     }
 }

@@ -23,13 +23,13 @@ public class ShopTests : GameTest
     [Fact]
     public void ItemShopSellsTheSelectedItemIntoTheInventory()
     {
-        LoginAs("shopper", "coins=5000&gems=8&buildings=" + Owned);
+        LoginAs("shopper", "coins=400&gems=5&buildings=" + Owned);
         Run("click ItemShopBtn", "wait 0.1", "click Helmet");
         Assert.Equal("Helmet", Text("ItemShop/itemTxt"));
         Assert.Equal("400", Text("ItemShop/priceTxt"));
         Run("click buyBtn", "wait 1");
         var account = Account("shopper");
-        Assert.Equal(new[] { "4600", "3" }, account.Skip(1).Take(2));
+        Assert.Equal(new[] { "0", "0" }, account.Skip(1).Take(2));
         Assert.Equal("[{\"Item\":\"Helmet\",\"Count\":1}]", account[8]);
         Assert.False(Find("buyBtn").GetComponent<Button>().interactable);
     }
@@ -37,7 +37,7 @@ public class ShopTests : GameTest
     [Fact]
     public void SellMenuPutsAnInventoryItemOnTheMarketForTheAskedPrice()
     {
-        LoginAs("seller", "coins=500&gems=6&inventory=[{\"Item\":\"Helmet\",\"Count\":1}]&buildings=" + Owned);
+        LoginAs("seller", "coins=500&gems=6&inventory=[{\"Item\":\"Helmet\",\"Count\":2}]&buildings=" + Owned);
         Run("click SellBtn", "wait 0.1");
         Assert.Equal("icon_helmet", Find("Slot1/img").GetComponent<Image>().sprite.name);
         Assert.False(Find("Slot2").GetComponent<Button>().interactable);
@@ -46,8 +46,10 @@ public class ShopTests : GameTest
         Assert.Equal("100", Text("Request1/amount"));
         Run("click sellBtn", "wait 1");
         Assert.Contains("\"seller\":\"seller\",\"item\":\"Helmet\",\"coins\":100", Post("get_trades.php", ""));
-        Assert.Equal("[]", Account("seller")[8]);
-        Run("click CloseSell", "click ItemShopBtn", "wait 0.1", "click Helmet", "click buyBtn", "wait 1", "click CloseItemShop", "click SellBtn");
+        Assert.Equal("[{\"Item\":\"Helmet\",\"Count\":1}]", Account("seller")[8]);
+        Run("click CloseSell", "click ItemShopBtn", "wait 0.1", "click Helmet", "click buyBtn", "wait 1", "click CloseItemShop");
+        log.GetStringBuilder().Clear();
+        Run("click SellBtn");
         Assert.True(Find("Slot1").GetComponent<Button>().interactable);
         Assert.DoesNotContain("NEED MORE SLOTS", Log);
     }

@@ -133,7 +133,7 @@ public class DBmanager : MonoBehaviour
         //**UTC** time
         var networkDateTime = (new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).AddMilliseconds((long)milliseconds);
 
-        return networkDateTime.ToLocalTime();
+        return networkDateTime;
     }
 
     static uint SwapEndianness(ulong x)
@@ -196,9 +196,11 @@ public class DBmanager : MonoBehaviour
         form.AddField("name", username);
         form.AddField("coins", newValue);
         
-        coins = newValue;
-        
-        if (justOffline) return;
+        if (justOffline)
+        {
+            coins = newValue;
+            return;
+        }
 
         using (UnityWebRequest www = UnityWebRequest.Post(phpRoot + "set_coins.php", form))
         {
@@ -727,8 +729,10 @@ public class DBmanager : MonoBehaviour
         foreach( var entry in oldInventory)
             if (entry.Item != item)
                 inventory.Add(entry);
+            else if (entry.Count > 1)
+                inventory.Add(new InventoryEntry(entry.Item, entry.Count - 1));
 
-        if (inventory.Count == oldInventory.Count)
+        if (inventory.Sum(e => e.Count) == oldInventory.Sum(e => e.Count))
             Debug.LogError("No item was removed from inventory");
 
         await UpdateInventoryToServer();

@@ -22,6 +22,11 @@ public class ExpPass : MonoBehaviour
         RefreshData();
     }
 
+    private void OnDestroy()
+    {
+        DBmanager.OnStateChanged.RemoveListener(RefreshData);
+    }
+
     void RefreshData()
     {
         for (int i=0;i < items.Length; i++)

@@ -158,6 +158,7 @@ namespace UnityEngine
             }
             return Engine.StartCoroutine(this, routine);
         }
+        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
         public static void print(object message) { Debug.Log(message); }
     }

@@ -228,6 +228,8 @@ namespace UnityEngine
             return co;
         }
 
+        internal static void StopCoroutines(MonoBehaviour owner) { foreach (var co in coroutines) if (co.owner == owner) co.done = true; }
+
         static void Resume(Func<Coroutine, bool> ready)
         {
             foreach (var co in coroutines.ToList())

@@ -16,7 +16,7 @@ namespace UnityEngine
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
     }
 
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly DownloadHandler answer = new DownloadHandler { sentFrame = Engine.frameCount };
         public WWW(string url) { answer.request = UnityWebRequest.Fetch(url, null); }
@@ -24,6 +24,7 @@ namespace UnityEngine
         public bool isDone { get { return answer.isDone; } }
         public string text { get { return answer.text ?? ""; } }
         public override bool keepWaiting { get { return !isDone; } }
+        public void Dispose() { }
     }
 }
 

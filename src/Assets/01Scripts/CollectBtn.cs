@@ -36,15 +36,17 @@ public class CollectBtn : MonoBehaviour
     async void OnClick()
     {
         collectableAmount = (DateTime.UtcNow - lastCollected).TotalSeconds * (productionRate / 60f / 60f);
+        var amount = (int)collectableAmount;
+        lastCollected = DateTime.UtcNow;
         lastCollected = await DBmanager.GetNetworkTime();
 
         switch(resourceType)
         {
             case CollectablesData.ResourceType.Metal:
-                DBmanager.SetMetal(DBmanager.Metal + (int)collectableAmount);
+                DBmanager.SetMetal(DBmanager.Metal + amount);
                 break;
             case CollectablesData.ResourceType.Gold:
-                DBmanager.SetCoins(DBmanager.Coins + (int)collectableAmount);
+                DBmanager.SetCoins(DBmanager.Coins + amount);
                 break;
         }
         DBmanager.CollectBuilding(buildingId);

@@ -70,6 +70,7 @@ public class WorldItemSelector : MonoBehaviour
 		startedPos = data.position;
 		holdingPointer = true;
 		Debug.Log($"Pointer timestamp : {pointerDownTimestamp}");
+		StopAllCoroutines();
 		StartCoroutine(startDragCheck());
 
 
@@ -97,13 +98,14 @@ public class WorldItemSelector : MonoBehaviour
 		if(isPointerDown)
 		{
 
-			float dist = Mathf.Abs(data.position.magnitude-(startedPos??Vector2.zero).magnitude);
+			float dist = Vector2.Distance(data.position, startedPos??Vector2.zero);
 			holdingPointer = dist < moveThreshold;
 			if (Selector.isMovingBuilding)
 			{
 				var ver = GetTouchingWorldPoint(data.position)??Selector.movingBuilding.transform.position;
 
 
+				Selector.movingBuilding.transform.position = ver;
 				Selector.movingPointValid = true;
 
 				foreach (var c in Physics.OverlapBox(Selector.movingBuilding.GetComponent<Collider>().bounds.center, Selector.movingBuilding.GetComponent<Collider>().bounds.extents))
@@ -122,7 +124,6 @@ public class WorldItemSelector : MonoBehaviour
 				Selector.movingBuilding.ChangeOutlineColor(Selector.movingPointValid?Color.green : Color.red);
 
 
-				Selector.movingBuilding.transform.position = ver;
 
 			}
 
@@ -137,7 +138,7 @@ public class WorldItemSelector : MonoBehaviour
 		Selector.resetMoving();
 
 		var data = (UnityEngine.EventSystems.PointerEventData)e;
-		if (Mathf.Abs(data.position.magnitude-(startedPos??Vector2.zero).magnitude)< moveThreshold)
+		if (Vector2.Distance(data.position, startedPos??Vector2.zero)< moveThreshold)
 		{
 			SelectScreenPoint(data.position);
 		}

@@ -241,6 +241,8 @@ public class SpaceshipController : NetworkBehaviour {
             if(Detour.magnitude > 0.5f){
                 trailMgr.trail.emitting = false;
             }
+            else
+                trailMgr.trail.emitting = true;
             body.position = Vector3.Lerp(body.position, targetDetourPosition, (Mathf.Abs(Detour.magnitude) > 0.2f) ? (DetourCorrectionFactor*2) * Detour.magnitude : DetourCorrectionFactor);
             Detour = targetDetourPosition - body.position;
 
@@ -249,7 +251,6 @@ public class SpaceshipController : NetworkBehaviour {
             RotationDetour = Quaternion.Inverse(this.transform.rotation) *  targetDetourRotation;
 
             
-            trailMgr.trail.emitting = true;
         }
 
         StatePayload state = new StatePayload(timeInMillis, transform.position, transform.rotation, joyInput);
@@ -317,7 +318,7 @@ public class SpaceshipController : NetworkBehaviour {
         else {
             StatePayload foundStateClosest = lastServerState;
             if(lastServerState.Time >= time ){
-                for(int i = 0; i < 50; i++){
+                for(int i = 0; i <= 100; i++){
                     if(serverStateBuffer.ContainsKey(time-i)){
                         foundStateClosest = serverStateBuffer[time-i];
                         Debug.Log($"Found closest state at {foundStateClosest.Time}, requested {time}");
@@ -347,7 +348,7 @@ public class SpaceshipController : NetworkBehaviour {
         int diff = (int) ( ((timeInMillis - sentTime) * timeDelayErrorFix / 1000.0f) * 50);
 
         Quaternion toMoveRot = rotation;
-        Vector3 forwardMoveDirection = (rotation * Vector3.forward).normalized;
+        Vector3 forwardMoveDirection = (rotation * Vector3.up).normalized;
 
         Vector3 toMovePos = position + (forwardMoveDirection * speed * diff);
         // Do the same for rotations with our input, so that way its like we client predicted this peer, good enough solution
@@ -371,7 +372,7 @@ public class SpaceshipController : NetworkBehaviour {
         int diff = (int) ( ((timeInMillis - sentTime) * timeDelayErrorFix / 1000.0f) * 50);
 
         Quaternion toMoveRot = rotation;
-        Vector3 forwardMoveDirection = (rotation * Vector3.forward).normalized;
+        Vector3 forwardMoveDirection = (rotation * Vector3.up).normalized;
 
         Vector3 toMovePos = position + (forwardMoveDirection * speed * diff);
         // Do the same for rotations with our input, so that way its like we client predicted this peer, good enough solution
@@ -458,6 +459,7 @@ public class SpaceshipController : NetworkBehaviour {
     #region CHEATS
     [Command]
     void CmdCheatKills(){
+        if(!isLocalPlayer) return; // only the host's own player, never a remote client
         OnKill();
     }
     #endregion
@@ -534,7 +536,10 @@ public class SpaceshipController : NetworkBehaviour {
     }
 
     [Command]
-    void CmdRespawn(Vector3 respawnPoint){ respawn(respawnPoint); }
+    void CmdRespawn(Vector3 respawnPoint){
+        if(!dead || !NetworkManager.startPositions.Exists(t => t.position == respawnPoint)) return;
+        respawn(respawnPoint);
+    }
 
     public void respawn(Vector3 respawnPoint){
         this.dead = false;

@@ -94,7 +94,7 @@ public class SelectedItemMenu : MonoBehaviour
 
         if (Selector.selectedBuilding.curLevel < Selector.selectedData.levels.Count - 1)
         {
-            upgradeBtn.interactable = Selector.selectedData.levels[Selector.selectedBuilding.curLevel + 1].price < DBmanager.Coins;
+            upgradeBtn.interactable = Selector.selectedData.levels[Selector.selectedBuilding.curLevel + 1].price <= DBmanager.Coins;
             upgradeBtn.GetComponentInChildren<TMP_Text>().text = Selector.selectedData.levels[Selector.selectedBuilding.curLevel + 1].price.ToString();
         }
         else

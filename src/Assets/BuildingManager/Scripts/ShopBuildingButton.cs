@@ -48,7 +48,7 @@ public class ShopBuildingButton : MonoBehaviour
         }
 
         gameObject.SetActive(!hasBuilding);
-        btn.interactable = DBmanager.Coins > buildingData.levels[0].price;
+        btn.interactable = DBmanager.Coins >= buildingData.levels[0].price;
         txt.text = buildingData.levels[0].price.ToString();
     }
 }

@@ -42,7 +42,7 @@ public class Leaderboard : MonoBehaviour {
                 leaderboardItems[i].gameObject.SetActive(true);
                 leaderboardItems[i].text = (i + 1).ToString() + ". " + player.pname;
 
-                if (isRanked) {
+                if (!isRanked) {
                     leaderboardItems[i].transform.GetChild(0).GetComponent<Text>().text = player.Scores.ToString();
                 } else {
                     leaderboardItems[i].transform.GetChild(0).GetComponent<Text>().text = ((Mathf.Clamp(player.moonsCollected, 0, 30) / 30f) * 100).ToString("n1") + " %";

@@ -30,7 +30,7 @@ public class MatchMaker : MonoBehaviour {
         timer += Time.deltaTime;
         timerTxt.text = SceneData.SecondsToText(timer);
         
-        if (t < 1) {
+        if (t < 1 || loadedScene) {
             t += Time.deltaTime;
             return;
         }
@@ -52,11 +52,13 @@ public class MatchMaker : MonoBehaviour {
             if (port > 5000) {
                 Debug.Log("Got the port, Lets go!");
                 AutoConnect.serverPort = port;
+                loadedScene = true;
                 LoadingScreen.instance.LoadLevel("MinigameRanked");
             }
         } catch {
             
         }
+        req.Dispose();
     }
 
     void Cancel () {

@@ -38,6 +38,10 @@ public class MinigameManager : NetworkBehaviour {
         UpdateMaterialValues();
     }
 
+    void OnDestroy () {
+        DBmanager.OnStateChanged.RemoveListener(UpdateMaterialValues);
+    }
+
     void Update () {
 
         if (isRanked) {

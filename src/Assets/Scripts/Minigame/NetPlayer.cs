@@ -11,7 +11,12 @@ public class NetPlayer : NetworkBehaviour {
 
     void Update () {
         if (isLocalPlayer) {
-            joyInput = localPlayerController.joystick.input;
+            CmdSetJoyInput(localPlayerController.joystick.input);
         }
+    }
+
+    [Command]
+    void CmdSetJoyInput (Vector2 input) {
+        joyInput = input;
     }
 }

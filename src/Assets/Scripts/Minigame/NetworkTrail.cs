@@ -45,10 +45,10 @@ public class NetworkTrail : NetworkBehaviour {
             bool isPointInPath = false;
             for (int j = 1; j < 3; j++) {
                 try {
-                    if (isCloseEnough(Positions[i], ClientPositions[i + j])) {
+                    if (i + j < ClientPositions.Length && isCloseEnough(Positions[i], ClientPositions[i + j])) {
                         isPointInPath = true;
                         break;
-                    } else if (isCloseEnough(Positions[i], ClientPositions[i - j])) {
+                    } else if (i - j >= 0 && isCloseEnough(Positions[i], ClientPositions[i - j])) {
                         isPointInPath = true;
                         break;
                     }

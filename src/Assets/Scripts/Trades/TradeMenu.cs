@@ -286,6 +286,7 @@ public class TradeMenu : MonoBehaviour
 		{
 			Debug.Log("I wanted to trade, but server said :" + www.text);
 		}
+		www.Dispose();
 
 		acceptBtn.interactable = true;
 

@@ -18,6 +18,7 @@ public class RegionManager : MonoBehaviour
 
     void Start()
     {
+        if (PlayerPrefs.HasKey("regionOverride")) SetRegionOverride(PlayerPrefs.GetString("regionOverride"));
         UpdateServerData();
         UpdateSelectedRegion();
 
@@ -55,7 +56,7 @@ public class RegionManager : MonoBehaviour
             foreach (var pingTxt in servers[i].pingTxts)
             {
                 pingTxt.text = ping.time.ToString() + " ms";
-                pingTxt.color = ping.time < 90 ? Color.green :
+                pingTxt.color = ping.time < 0 ? Color.red : ping.time < 90 ? Color.green :
                     ping.time < 140 ? Color.yellow : Color.red;
             }
 
@@ -65,7 +66,7 @@ public class RegionManager : MonoBehaviour
             }
             else
             {
-                if (!PlayerPrefs.HasKey("regionOverride") && selectedServer.ping > ping.time)
+                if (!PlayerPrefs.HasKey("regionOverride") && ping.time >= 0 && (selectedServer.ping < 0 || selectedServer.ping > ping.time))
                 {
                     selectedServer = servers[i];
                 }

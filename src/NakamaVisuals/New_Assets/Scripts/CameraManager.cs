@@ -63,6 +63,7 @@ public class CameraManager : MonoBehaviour
         leaveHallBtn.SetActive(true);
         defaultPos = cam.position;
         defaultRot = cam.rotation;
+        StopAllCoroutines();
         StartCoroutine(ToggleMainHallCamera(true));
     }
 
@@ -70,6 +71,7 @@ public class CameraManager : MonoBehaviour
     {
         Selector.insideHall = false;
         leaveHallBtn.SetActive(false);
+        StopAllCoroutines();
         StartCoroutine(ToggleMainHallCamera(false));
     }
 

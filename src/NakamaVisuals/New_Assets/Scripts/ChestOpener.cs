@@ -103,6 +103,11 @@ public class ChestOpener : MonoBehaviour
 
         chestAnim.CrossFadeInFixedTime("openAnim", 0.1f);
 
+        while (!chestAnim.GetCurrentAnimatorStateInfo(0).IsName("openAnim"))
+        {
+            await Task.Delay(10);
+        }
+
         while (chestAnim.GetCurrentAnimatorStateInfo(0).IsName("openAnim"))
         {
             await Task.Delay(10);

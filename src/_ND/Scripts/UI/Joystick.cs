@@ -72,9 +72,13 @@ public class Joystick : MonoBehaviour
         Vector2 direction = new Vector2(deltaPos.x/maxDist, deltaPos.y/maxDist); 
 
         //If the direction is magnitude less than 0.1f, which is like 10px, return
-        //No input, do nothing
+        //No input: the stick goes back to the centre
         if (direction.magnitude < 0.1f)
+        {
+            input = Vector2.zero;
+            joyStick.localPosition = Vector2.zero;
             return;
+        }
 
         //Set the main input to the given direction
         input = direction;

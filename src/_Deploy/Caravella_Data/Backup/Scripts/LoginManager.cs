@@ -80,7 +80,7 @@ public class LoginManager : MonoBehaviour
 		yield return w;
 		Debug.Log(w.text);
 
-		if (w.text[0] == '0')
+		if (w.text.Length > 0 && w.text[0] == '0')
 		{
 			if (rememberMe.isOn)
 			{

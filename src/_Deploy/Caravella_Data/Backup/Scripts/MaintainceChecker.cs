@@ -41,5 +41,6 @@ public class MaintainceChecker : MonoBehaviour
 			Debug.LogError("Servers are not ready. Gotta wait");
 			LoadingScreen.instance.LoadLevel("Maintaince");
 		}
+		req.Dispose();
 	}
 }

@@ -36,7 +36,7 @@ public class ItemShop : MonoBehaviour
 		gemTxt.text = selectedItem.gems.ToString();
 
 
-		buyBtn.interactable = (selectedItem.price < DBmanager.Coins) && (selectedItem.gems < DBmanager.Gems);
+		buyBtn.interactable = (selectedItem.price <= DBmanager.Coins) && (selectedItem.gems <= DBmanager.Gems);
 
 	}
 	public async void BuySelected()

@@ -172,6 +172,11 @@ public class SpaceshipController : NetworkBehaviour {
         }
     }
 
+    void OnDestroy(){
+        SceneData.OnBoostDown.RemoveListener(OnBoostDown);
+        SceneData.OnBoostUp.RemoveListener(OnBoostUp);
+    }
+
     int timeInMillis {
         get {
             return (int) (NetworkTime.time * 1000);

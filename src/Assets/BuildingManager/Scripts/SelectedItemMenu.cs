@@ -41,6 +41,11 @@ public class SelectedItemMenu : MonoBehaviour
         repairRocketsBtn.onClick.AddListener(OpenSkinMenu);
     }
 
+    void OnDestroy()
+    {
+        Selector.OnSelectedChanged.RemoveListener(OnSelectionChanged);
+    }
+
     void OnSelectionChanged()
     {
         if (Selector.selectedBuilding != null)

@@ -17,6 +17,11 @@ public class ShopBuildingButton : MonoBehaviour
         btn.onClick.AddListener(OnClick);
     }
 
+    void OnDestroy()
+    {
+        DBmanager.OnStateChanged.RemoveListener(refresh);
+    }
+
     void OnClick()
     {
         btn.interactable = false;

@@ -24,6 +24,11 @@ public class Building : MonoBehaviour
         transform.tag = "Building";
     }
 
+    private void OnDestroy()
+    {
+        Selector.OnSelectedChanged.RemoveListener(OnSelectedChanged);
+    }
+
     void OnSelectedChanged()
     {
         if (Selector.selectedBuilding == null)

@@ -17,6 +17,11 @@ public class BuildingManager : MonoBehaviour
         UpdateBuildings();
     }
 
+    private void OnDestroy()
+    {
+        DBmanager.OnStateChanged.RemoveListener(UpdateBuildings);
+    }
+
     public async void UpdateBuildings()
     {
         foreach (var building in buildings)

@@ -15,6 +15,10 @@ public class HumanInteractor : MonoBehaviour
 
 		Refresh();
 	}
+	void OnDestroy()
+	{
+		Selector.OnSelectedChanged.RemoveListener(OnSelectionChanged);
+	}
 	void OnSelectionChanged()
 	{
 		Toggle(Selector.selectedHuman == this);

@@ -37,7 +37,7 @@ public class CollectBtn : MonoBehaviour
     {
         collectableAmount = (DateTime.UtcNow - lastCollected).TotalSeconds * (productionRate / 60f / 60f);
         var amount = (int)collectableAmount;
-        lastCollected = DateTime.UtcNow;
+        lastCollected = DateTime.UtcNow; // while the network time is awaited, a second click finds nothing to collect
         lastCollected = await DBmanager.GetNetworkTime();
 
         switch(resourceType)

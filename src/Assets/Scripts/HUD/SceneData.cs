@@ -6,7 +6,7 @@ public static class SceneData
 {
     public static GameObject localPlayer;
     public static SceneDataHolder holder;
-    public static MinigameManager GameManager;
+    public static MinigameManager minigameManager;
     public static UnityEvent OnBoostDown = new UnityEvent();
     public static UnityEvent OnBoostUp = new UnityEvent();
 

@@ -32,7 +32,7 @@ public class MinigameManager : NetworkBehaviour {
     List<PickupItem> StarsPool = new List<PickupItem>();
 
     void Awake () {
-        SceneData.GameManager = this;
+        SceneData.minigameManager = this;
         instance = this;
         DBmanager.OnStateChanged.AddListener(UpdateMaterialValues);
         UpdateMaterialValues();
@@ -87,7 +87,7 @@ public class MinigameManager : NetworkBehaviour {
     void SpawnStars (int amount, Vector3? focusedPosition = null) {
         for (int i = 0; i < amount; i++) {
 
-            Vector3 p = focusedPosition == null ? getRandomPositionOnMap() : getRandomPointInCirlce(focusedPosition.Value, 10f);
+            Vector3 p = focusedPosition == null ? getRandomPositionOnMap() : getRandomPointInCircle(focusedPosition.Value, 10f);
 
             if (StarsPool.Count > 0) {
                 // use object pool
@@ -158,11 +158,11 @@ public class MinigameManager : NetworkBehaviour {
     }
 
     Vector3 getRandomPositionOnMap () {
-        return getRandomPointInCirlce(Vector3.zero, mapRadius);
+        return getRandomPointInCircle(Vector3.zero, mapRadius);
     }
 
 
-    Vector3 getRandomPointInCirlce (Vector3 center, float radius) {
+    Vector3 getRandomPointInCircle (Vector3 center, float radius) {
         // random point in circle algorithm
         float r = radius * Mathf.Sqrt(Random.Range(0f, 1f));
         float theta = Random.Range(0f, 1f) * 2 * Mathf.PI;

@@ -69,7 +69,7 @@ public class PickupItem : NetworkBehaviour {
     void deactivate () {
         active = false;
         gameObject.SetActive(false);
-        SceneData.GameManager.DeactivatePickupItem(this);
+        SceneData.minigameManager.DeactivatePickupItem(this);
     }
 
     [Command] void CmdDeactivate () {

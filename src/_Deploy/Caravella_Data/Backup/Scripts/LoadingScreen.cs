@@ -24,9 +24,9 @@ public class LoadingScreen : MonoBehaviour
 
 	public void LoadLevel(string levelName)
 	{
-		StartCoroutine(loadlLevel(levelName));
+		StartCoroutine(loadLevel(levelName));
 	}
-	IEnumerator loadlLevel(string levelName)
+	IEnumerator loadLevel(string levelName)
 	{
 		canvasGroup.alpha = 0;
 		canvasGroup.blocksRaycasts = true;

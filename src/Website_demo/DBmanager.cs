@@ -579,9 +579,8 @@ public class DBmanager : MonoBehaviour
         if (buildingStates == null)
             buildingStates = new List<BuildingState>();
 
-        var returnData = true;
         OnStateChanged.Invoke();
-        return returnData;
+        return true;
     }
 
     public static async Task AddBuilding(BuildingData buildingData)

@@ -31,8 +31,7 @@ public class ExpPass : MonoBehaviour
     {
         for (int i=0;i < items.Length; i++)
         {
-            int curIndex = 0;
-            curIndex = i;
+            int curIndex = i;
 
             int curLevel = (i + 1) * 10;
 

@@ -14,12 +14,8 @@ public class FPSCounter : MonoBehaviour
     // Update is called once per frame
     public void Update()
     {
-        float _fps = 0;
-
         //Calculates fps 
-        _fps = (int) (1 / Time.unscaledDeltaTime);
-
-        fps = (int) _fps;
+        fps = (int) (1 / Time.unscaledDeltaTime);
 
         //every 0.2 sec determined by this it updates
         if (t < 0.2)

@@ -185,7 +185,7 @@ public class SpaceshipController : NetworkBehaviour {
 
     int roundedTime {
         get{
-            return((int) (Mathf.FloorToInt(timeInMillis / 100f) * 100));
+            return Mathf.FloorToInt(timeInMillis / 100f) * 100;
         }
     }
 

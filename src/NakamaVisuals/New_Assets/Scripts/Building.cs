@@ -41,7 +41,6 @@ public class Building : MonoBehaviour
 
     void ToggleOutlines(bool value)
     {
-        bool moving = Selector.movingBuilding == this;
         foreach (var o in outlines)
         {
             o.enabled = true;

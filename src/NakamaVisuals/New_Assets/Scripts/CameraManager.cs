@@ -36,7 +36,6 @@ public class CameraManager : MonoBehaviour
 
     public void OnMouseUp(BaseEventData e)
     {
-        var mouseE = (PointerEventData)e;
         moving = false;
     }
 

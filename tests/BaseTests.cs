@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 7-13: the HUD, buildings (sync, buy, select, upgrade, collect, move) and the main hall.
+// The HUD, buildings (sync, buy, select, upgrade, collect, move) and the main hall.
 public class BaseTests : GameTest
 {
     [Fact]

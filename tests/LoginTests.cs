@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs 1-6: register, log in, maintenance, login panels, regions, scene loading.
+// Register, log in, maintenance, login panels, regions, scene loading.
 public class LoginTests : GameTest
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 23-31: the minigame session, pickups, kills, death, ranked matchmaking and games, the dedicated
+// The minigame session, pickups, kills, death, ranked matchmaking and games, the dedicated
 // server, quick play without login, trail validation and the position log.
 public class MinigameTests : GameTest
 {

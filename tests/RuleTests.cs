@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The rules, branches and error paths the jobs rest on.
+// The rules, branches and error paths the scenes rest on.
 public class RuleTests : GameTest
 {
     [Fact]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Job 32: the sandbox scene.
+// The sandbox scene.
 public class SandboxTests : GameTest
 {
     void Mouse(Vector3 world, string button = "")

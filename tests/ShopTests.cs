@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 14-22: coin shop, item shop, selling, trades, skins, XP pass, level pass, chest, global leaderboard.
+// The coin shop, item shop, selling, trades, skins, XP pass, level pass, chest, global leaderboard.
 public class ShopTests : GameTest
 {
     [Fact]

@@ -15,7 +15,7 @@ using UnityEngine.Networking;
 public class DBmanager : MonoBehaviour
 {
     /// <summary>
-    /// phpRoot is the prefab from where our php files are stored for our database middleware
+    /// phpRoot is the URL prefix under which the php files of our database middleware are stored
     /// </summary>
     public static string phpRoot = "http://gameserver.example/upf/";
     public static string username = null;

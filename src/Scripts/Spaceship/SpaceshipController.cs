@@ -424,7 +424,7 @@ public class SpaceshipController : NetworkBehaviour {
         if(!isServer){
             Debug.Log("Got hit : " + hit.name);
             return;
-        }; // Since this is a  EventTrigger20, it will run for everyone in networkidentities list
+        }; // Since this is a trigger, it will run for everyone in networkidentities list
 
         SpaceshipController hitplayer = hit.GetComponent<SpaceshipController>();
         Debug.Log("got hit by player? : " + (hitplayer?.ToString() != null));

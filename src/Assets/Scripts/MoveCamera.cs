@@ -32,11 +32,11 @@ public class MoveCamera : MonoBehaviour
         // if "mouse left click"
         if (Input.GetMouseButton(0))
         {
-            MouseRightClick();
+            MouseLeftClick();
         }
     }
 
-    void MouseRightClick()
+    void MouseLeftClick()
     {
         if (axes == RotationAxes.MouseXAndY)
         {

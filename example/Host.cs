@@ -46,7 +46,9 @@ public static class Host
         switch (words[0])
         {
             case "wait":
-                if (!float.TryParse(Arg(1), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var end))
+                float end;
+                try { end = Float(Arg(1)); }
+                catch (FormatException)
                 {
                     Console.WriteLine("wait needs a number of seconds, not \"" + Arg(1) + "\"");
                     return;
